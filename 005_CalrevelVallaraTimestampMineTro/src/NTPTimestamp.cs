@@ -1,0 +1,76 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Calrevel.Vallara.Timestamp.MineTro
+{
+    public class NTPTimestamp
+        : IDisposable
+    {
+        private unsafe NTPTimestampImpl* m_pImpl;
+
+        public NTPTimestamp()
+        {
+        }
+
+
+        public unsafe void Startup()
+        {
+            NTPTimestampImpl* allocatedImpl;
+            NTPTimestampImpl* constructedImpl;
+
+            allocatedImpl = (NTPTimestampImpl*)(Module1.@new(32u));
+            bool constructed = false;
+            try
+            {
+                // A failed allocation stores null, which leaves Shutdown with nothing to release.
+                if(allocatedImpl == null)
+                {
+                    constructedImpl = null;
+                    constructed = true;
+                }
+                else
+                {
+                    constructedImpl = Module1.NTPTimestampImpl_ctor(allocatedImpl);
+                    constructed = true;
+                }
+            }
+            finally
+            {
+                // The flag is still false only when the native constructor threw, so the raw block
+                // is freed here before the exception propagates.
+                if(constructed == false)
+                {
+                    Module1.delete(allocatedImpl);
+                }
+            }
+            m_pImpl = constructedImpl;
+        }
+
+
+        public unsafe void Shutdown()
+        {
+            NTPTimestampImpl* t_pImpl;
+            NTPTimestampImpl* currentImpl = m_pImpl;
+            if(currentImpl != null)
+            {
+                t_pImpl = currentImpl;
+                // The native destructor runs before the memory is freed.
+                Module1.NTPTimestampImpl_dtor(t_pImpl);
+                Module1.delete(t_pImpl);
+                // Clearing the pointer makes a repeated Shutdown a no-op.
+                m_pImpl = null;
+            }
+        }
+
+
+        protected virtual void Dispose ([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+        }
+
+        public void Dispose ()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}
