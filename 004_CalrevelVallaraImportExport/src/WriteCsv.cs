@@ -14,14 +14,14 @@ namespace Calrevel.Vallara.ImportExport
         /// </summary>
         public static byte[] WriteCsvHeadersToMemory<T, TM>()
             where T : new()
-            where TM : CsvClassMap
+            where TM : ClassMap
         {
             var records = new List<T>() { new T() };
             return WriteCsvRecordsToMemory<T, TM>(records);
         }
 
         public static byte[] WriteCsvRecordsToMemory<T, TM>(IEnumerable<T> records)
-            where TM : CsvClassMap
+            where TM : ClassMap
         {
             try
             {

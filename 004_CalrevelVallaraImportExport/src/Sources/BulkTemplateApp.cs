@@ -6,7 +6,7 @@ namespace Calrevel.Vallara.ImportExport.Sources
     /// Column layout for web application sources: base columns, then the app columns, then the
     /// titling columns.
     /// </summary>
-    public class BulkTemplateAppMap : CsvClassMap<BulkTemplateApp>
+    public class BulkTemplateAppMap : ClassMap<BulkTemplateApp>
     {
         public BulkTemplateAppMap()
         {

@@ -7,7 +7,7 @@ namespace Calrevel.Vallara.ImportExport.Sources
     /// <summary>
     /// Columns shared by every template; headers are property names unless Name sets one.
     /// </summary>
-    public sealed class BulkTemplateBaseMap : CsvClassMap<BulkTemplateBase>
+    public sealed class BulkTemplateBaseMap : ClassMap<BulkTemplateBase>
     {
         public BulkTemplateBaseMap()
         {

@@ -6,7 +6,7 @@ namespace Calrevel.Vallara.ImportExport.Sources
     /// Column layout for capture input sources, whose node and input columns name the encoder and
     /// channel.
     /// </summary>
-    public class BulkTemplateDviMap : CsvClassMap<BulkTemplateDvi>
+    public class BulkTemplateDviMap : ClassMap<BulkTemplateDvi>
     {
         public BulkTemplateDviMap()
         {

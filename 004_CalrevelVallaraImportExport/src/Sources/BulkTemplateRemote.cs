@@ -5,7 +5,7 @@ namespace Calrevel.Vallara.ImportExport.Sources
     /// <summary>
     /// Column layout for remote desktop sources.
     /// </summary>
-    public class BulkTemplateRemoteMap : CsvClassMap<BulkTemplateRemote>
+    public class BulkTemplateRemoteMap : ClassMap<BulkTemplateRemote>
     {
         public BulkTemplateRemoteMap()
         {

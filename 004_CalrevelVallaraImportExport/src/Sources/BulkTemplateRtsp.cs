@@ -6,7 +6,7 @@ namespace Calrevel.Vallara.ImportExport.Sources
     /// <summary>
     /// Column layout for streaming camera sources; it has no bitrate columns and no Manned column.
     /// </summary>
-    public sealed class BulkTemplateRtspMap : CsvClassMap<BulkTemplateRtsp>
+    public sealed class BulkTemplateRtspMap : ClassMap<BulkTemplateRtsp>
     {
         public BulkTemplateRtspMap()
         {

@@ -6,7 +6,7 @@ namespace Calrevel.Vallara.ImportExport.Sources
     /// Column headings here are what import matching relies on, so renaming a Name breaks files
     /// already exported.
     /// </summary>
-    public sealed class BulkTemplateTitleInfoMap : CsvClassMap<BulkTemplateTitleInfo>
+    public sealed class BulkTemplateTitleInfoMap : ClassMap<BulkTemplateTitleInfo>
     {
         public BulkTemplateTitleInfoMap()
         {

@@ -6,7 +6,7 @@ namespace Calrevel.Vallara.ImportExport.Sources
     /// Base columns come first, then the VNC columns, then the title columns, because References
     /// and Map calls set column order.
     /// </summary>
-    public class BulkTemplateVncMap : CsvClassMap<BulkTemplateVnc>
+    public class BulkTemplateVncMap : ClassMap<BulkTemplateVnc>
     {
         public BulkTemplateVncMap()
         {
