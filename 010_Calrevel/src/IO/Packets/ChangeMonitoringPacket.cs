@@ -24,7 +24,7 @@ namespace Calrevel.IO.Packets
             {
                 // Values are little-endian words after the header, e.g. index 2 starts at byte 4 +
                 // HEADERBYTES.
-                int offset = index * 2 + Packet.HEADERBYTES;
+                int offset = index * 2 + HEADERBYTES;
                 return (ushort)(Raw[offset] + (Raw[offset + 1] << 8));
             }
             set
@@ -32,18 +32,18 @@ namespace Calrevel.IO.Packets
                 // Once the flag is set, the bytes are written without comparing them.
                 if (DataChanged)
                 {
-                    Raw[index * 2 + Packet.HEADERBYTES] = (byte)value;
-                    Raw[index * 2 + Packet.HEADERBYTES + 1] = (byte)(value >> 8);
+                    Raw[index * 2 + HEADERBYTES] = (byte)value;
+                    Raw[index * 2 + HEADERBYTES + 1] = (byte)(value >> 8);
                 }
                 else
                 {
                     // Only a real difference sets the flag, so writing the same value again leaves
                     // DataChanged false until a caller clears it.
-                    if (Raw[index * 2 + Packet.HEADERBYTES] != (byte)value 
-                        || Raw[index * 2 + Packet.HEADERBYTES + 1] != (byte)(value >> 8))
+                    if (Raw[index * 2 + HEADERBYTES] != (byte)value 
+                        || Raw[index * 2 + HEADERBYTES + 1] != (byte)(value >> 8))
                     {
-                        Raw[index * 2 + Packet.HEADERBYTES] = (byte)value;
-                        Raw[index * 2 + Packet.HEADERBYTES + 1] = (byte)(value >> 8);
+                        Raw[index * 2 + HEADERBYTES] = (byte)value;
+                        Raw[index * 2 + HEADERBYTES + 1] = (byte)(value >> 8);
                         DataChanged = true;
                     }
                 }

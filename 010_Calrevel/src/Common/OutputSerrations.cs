@@ -1,0 +1,11 @@
+namespace Calrevel.Common
+{
+    /// <summary>
+    /// Serrations of an output's vertical sync.
+    /// </summary>
+    public enum OutputSerrations
+    {
+        OFF,
+        FullLine
+    }
+}
