@@ -273,8 +273,8 @@ namespace Calrevel.IO
                         continue;
                     }
                     fileToSend = System.Text.Encoding.ASCII.GetString(command, 4, length);
-                    //clear any buffered data
-                    while (clientStream.DataAvailable)
+                    //clear any buffered data, save the size and file data that follow a storage command
+                    while (CREcommand != "CRE1" && CREcommand != "CREI" && clientStream.DataAvailable)
                     {
                         clientStream.ReadByte();
                     }
