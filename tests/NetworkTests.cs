@@ -95,6 +95,11 @@ namespace Calrevel.Tests
                 Assert.Null(Take(results)[0]);
             }
             Assert.Contains(logs, l => l.StartsWith("Error|Default|Exception while ConnectCallback.|"));
+            // The ping that runs beside the connect reports its outcome even though the socket is gone.
+            var until = DateTime.Now.AddSeconds(5);
+            while (!logs.ToList().Any(l => l.Contains("|Skills|Ping to 127.0.0.1 ")) && DateTime.Now < until)
+                Thread.Sleep(20);
+            Assert.Contains(logs.ToList(), l => l.Contains("|Skills|Ping to 127.0.0.1 "));
         }
 
         [Fact]

@@ -151,7 +151,8 @@ namespace ControllerAssignmentWizard
                                 var ubinodes = vallaraNetworkDiscoveryServer.Value.GetVallaraNodes().ToList();
                                 if (ubinodes != null)
                                 {
-                                        dispatcher.BeginInvoke(new Action(() =>
+                                        // Normal is the default priority; this overload is the one Mono's WindowsBase implements.
+                                        dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                                         {
                                             //remove controllers that are not there anymore.
                                             foreach (var di in controllers.ToList().Except(ubinodes.Where(n => n.ActiveRoles.HasFlag(RoleType.Controller))))

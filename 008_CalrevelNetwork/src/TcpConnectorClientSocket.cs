@@ -42,7 +42,7 @@ namespace Calrevel.Network
             // Ping runs alongside the connect and only logs; its result never affects connect
             // success.
             if (pingReply.Status == IPStatus.Success)
-                VLogger.Skills.LogInformation("Ping to {0} successfull.", socket.RemoteEndPoint);
+                VLogger.Skills.LogInformation("Ping to {0} successfull.", pingReply.Address);
             else
                 VLogger.Skills.LogWarning("Ping to {0} failed with status {1} !!!", pingReply.Address, pingReply.Status);
         }
