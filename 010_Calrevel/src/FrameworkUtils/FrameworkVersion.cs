@@ -1,0 +1,10 @@
+namespace Calrevel.FrameworkUtils
+{
+    /// <summary>
+    /// .NET Framework versions that FrameworkVersionDetection can look for.
+    /// </summary>
+    public enum FrameworkVersion
+    {
+        Fx45
+    }
+}
