@@ -101,10 +101,7 @@ namespace Calrevel.Tests
             {
                 monitor.Startup(folder, false);
                 for (int i = 0; i < 5; i++)
-                {
                     File.AppendAllText(file, "line " + i);
-                    Thread.Sleep(20);
-                }
                 File.WriteAllText(Path.Combine(folder, "noextension"), "x");
 
                 FileSystemMonitorChangeEventArgs change;
