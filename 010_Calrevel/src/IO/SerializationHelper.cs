@@ -10,37 +10,49 @@ namespace Calrevel.IO
 	/// </summary>
 	public static class SerializationHelper
 	{
-		private static void Write(byte[] destination, ref int startIndex, byte[] bytes)
+		/// <summary>
+		/// Copies the bytes in as they are and moves startIndex past them.
+		/// </summary>
+		private static void CopyIn(byte[] destination, ref int startIndex, byte[] bytes)
 		{
-			if (!BitConverter.IsLittleEndian)
-				Array.Reverse(bytes);
 			Array.Copy(bytes, 0, destination, startIndex, bytes.Length);
 			startIndex += bytes.Length;
 		}
 
-		private static byte[] Read(byte[] source, ref int startIndex, int length)
+		/// <summary>
+		/// Copies length bytes out as they are and moves startIndex past them.
+		/// </summary>
+		private static byte[] CopyOut(byte[] source, ref int startIndex, int length)
 		{
 			byte[] bytes = new byte[length];
 			Array.Copy(source, startIndex, bytes, 0, length);
+			startIndex += length;
+			return bytes;
+		}
+
+		private static void Write(byte[] destination, ref int startIndex, byte[] bytes)
+		{
 			if (!BitConverter.IsLittleEndian)
 				Array.Reverse(bytes);
-			startIndex += length;
+			CopyIn(destination, ref startIndex, bytes);
+		}
+
+		private static byte[] Read(byte[] source, ref int startIndex, int length)
+		{
+			byte[] bytes = CopyOut(source, ref startIndex, length);
+			if (!BitConverter.IsLittleEndian)
+				Array.Reverse(bytes);
 			return bytes;
 		}
 
 		public static void WriteGuid(byte[] destination, ref int startIndex, Guid value)
 		{
-			byte[] bytes = value.ToByteArray();
-			Array.Copy(bytes, 0, destination, startIndex, bytes.Length);
-			startIndex += bytes.Length;
+			CopyIn(destination, ref startIndex, value.ToByteArray());
 		}
 
 		public static Guid ReadGuid(byte[] source, ref int startIndex)
 		{
-			byte[] bytes = new byte[16];
-			Array.Copy(source, startIndex, bytes, 0, bytes.Length);
-			startIndex += bytes.Length;
-			return new Guid(bytes);
+			return new Guid(CopyOut(source, ref startIndex, 16));
 		}
 
 		public static void WriteDouble(byte[] destination, ref int startIndex, double value)
@@ -168,21 +180,14 @@ namespace Calrevel.IO
 		public static void WriteBytes(byte[] destination, ref int startIndex, byte[] bytes)
 		{
 			WriteInt(destination, ref startIndex, bytes == null ? -1 : bytes.Length);
-			if (bytes == null)
-				return;
-			Array.Copy(bytes, 0, destination, startIndex, bytes.Length);
-			startIndex += bytes.Length;
+			if (bytes != null)
+				CopyIn(destination, ref startIndex, bytes);
 		}
 
 		public static byte[] ReadBytes(byte[] source, ref int startIndex)
 		{
 			int length = ReadInt(source, ref startIndex);
-			if (length < 0)
-				return null;
-			byte[] bytes = new byte[length];
-			Array.Copy(source, startIndex, bytes, 0, length);
-			startIndex += length;
-			return bytes;
+			return length < 0 ? null : CopyOut(source, ref startIndex, length);
 		}
 	}
 }
