@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Resources;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Threading;
 using Calrevel.Vallara.Common;
@@ -54,6 +57,16 @@ namespace Calrevel.Tests
         {
             Assert.Equal("ctrl-1", viewModel.Controllers.Single().HostName);
             Assert.Equal("node-2", viewModel.AvailableNodes.Single().HostName);
+        }
+
+        [Fact]
+        public void WindowListsAreBoundToTheDiscoveredNodes()
+        {
+            // WPF windows cannot be shown under Mono: the compiled window is read for the three list sources.
+            var resources = new ResourceReader(typeof(ControllerViewModel).Assembly.GetManifestResourceStream("ControllerWizard.g.resources"));
+            resources.GetResourceData("src/wizardwindow.baml", out _, out byte[] baml);
+            var sources = Regex.Matches(Encoding.UTF8.GetString(baml), "AvailableNodes|Controllers").Cast<Match>().Select(m => m.Value);
+            Assert.Equal(new[] { "AvailableNodes", "Controllers", "Controllers" }, sources);
         }
 
         [Fact]
