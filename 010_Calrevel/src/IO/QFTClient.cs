@@ -628,6 +628,8 @@ namespace Calrevel.IO
             // Chunks are read at most blockSize bytes at a time.
             byte[] receiveBuffer = new byte[blockSize];
 
+            // Header and names are read under one lock, or the ping thread's drain can take the names.
+            lock (SyncRoot)
             try
             {
                 //get header
@@ -686,6 +688,8 @@ namespace Calrevel.IO
             int DataLength = 0;
             byte[] receiveBuffer = new byte[blockSize];
 
+            // Header and names are read under one lock, or the ping thread's drain can take the names.
+            lock (SyncRoot)
             try
             {
                 //get header
