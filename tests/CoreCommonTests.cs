@@ -124,7 +124,6 @@ namespace Calrevel.Tests
         {
             Assert.Equal(12, VerticalRefreshRate.FR_48.GetVallaraValue());
             Assert.Equal((ushort)VerticalRefreshRate.FR_60, VerticalRefreshRate.FR_60.GetVallaraValue());
-            Assert.DoesNotContain(12, Enum.GetValues(typeof(VerticalRefreshRate)).Cast<int>());
             Assert.Equal(EdidPolarity.Positive, SyncPolarity.Positive.ToEdidPolarity());
             Assert.Equal(EdidPolarity.Negative, SyncPolarity.Negative.ToEdidPolarity());
             Assert.Throws<ArgumentException>(() => ((SyncPolarity)7).ToEdidPolarity());

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -60,7 +61,9 @@ namespace Calrevel.Tests
                     Assert.True(client.FileExists(remote));
                     Assert.Equal(data.Length, client.GetFileSize(remote));
                     string back = Path.Combine(local, "back" + compression + ".bin");
-                    Assert.True(client.ReceiveFile(remote, back));
+                    long[] lastProgress = null;
+                    Assert.True(client.ReceiveFile(remote, back, (done, total, message) => lastProgress = new[] { done, total }));
+                    Assert.Equal(new long[] { data.Length, data.Length }, lastProgress);
                     Assert.Equal(data, File.ReadAllBytes(back));
                 }
                 finally { client.Shutdown(); }
@@ -137,18 +140,25 @@ namespace Calrevel.Tests
         }
 
         [Fact]
-        public void FileChangedFiresForAFileCreatedInTheWatcherPath()
+        public void FileChangedFiresForAFileCreatedInTheWatcherPathButNotForUploadTemporaries()
         {
             var changes = new BlockingCollection<FileChangedArgs>();
             server.FileChanged += (sender, args) => changes.Add(args);
+            string upload = Path.Combine(local, "up.png");
+            File.WriteAllText(upload, "upload");
+            var client = Connect(false);
+            try { Assert.True(client.SendFile(upload, "watch\\up.png")); }
+            finally { client.Shutdown(); }
             string file = Path.Combine(root, "watch", "new.png");
             File.WriteAllText(file, "image");
-            // Mono's watcher may report the write before the creation.
+            // The upload's events come first. Mono's watcher may report the write before the creation.
+            var earlier = new List<FileChangedArgs>();
             FileChangedArgs change;
-            while (changes.TryTake(out change, 5000) && change.Type != FileSystemChangeType.Created) { }
+            while (changes.TryTake(out change, 5000) && (change.Type != FileSystemChangeType.Created || change.FileName != file))
+                earlier.Add(change);
             Assert.NotNull(change);
-            Assert.Equal(FileSystemChangeType.Created, change.Type);
-            Assert.Equal(file, change.FileName);
+            Assert.Contains(earlier, c => c.FileName == Path.Combine(root, "watch", "up.png"));
+            Assert.DoesNotContain(earlier, c => c.FileName.EndsWith(".qft"));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using Calrevel.Vallara.Timestamp.MineTro;
 using Xunit;
 
@@ -9,11 +10,8 @@ namespace Calrevel.Tests
         public void StartupAndShutdownRunAndRepeatedShutdownIsHarmless()
         {
             var timestamp = new NTPTimestamp();
-            timestamp.Shutdown();
-            timestamp.Startup();
-            timestamp.Shutdown();
-            timestamp.Shutdown();
-            timestamp.Dispose();
+            foreach (Action step in new Action[] { timestamp.Shutdown, timestamp.Startup, timestamp.Shutdown, timestamp.Shutdown, timestamp.Dispose })
+                Assert.Null(Record.Exception(step));
         }
     }
 }

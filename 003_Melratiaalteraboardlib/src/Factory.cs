@@ -21,6 +21,7 @@ namespace Melratia.alteraboard_lib
             // Matching ignores case; any version not listed returns null.
             switch (driverVersion.ToLower())
             {
+                case "1110":
                 case "11.1.0.0":
                     // The relative path resolves against the current working directory, not the
                     // application folder.

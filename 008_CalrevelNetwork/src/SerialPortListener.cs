@@ -147,7 +147,7 @@ namespace Calrevel.Network
 
             if (endIOCallbacks.endSend != null)
             {
-                endIOCallbacks.endSend(buffer.Length);
+                endIOCallbacks.endSend(length);
             }
             return true;
         }

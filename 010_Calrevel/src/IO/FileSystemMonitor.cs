@@ -101,7 +101,7 @@ namespace Calrevel.IO
 
 		void watcher_Renamed(object sender, RenamedEventArgs e)
 		{
-			enqueChangeOperation(new FileSystemMonitorChangeEventArgs(e, WatcherChangeTypes.Renamed));
+			enqueChangeOperation(new FileSystemMonitorChangeEventArgs(e));
 		}
 
 		void watcher_Deleted(object sender, FileSystemEventArgs e)

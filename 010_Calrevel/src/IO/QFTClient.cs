@@ -1174,7 +1174,7 @@ namespace Calrevel.IO
                             // attempted.
                             totalBytes = ReceiveBytes((totalBytes == 0) ? SendCommand : string.Empty, ref receiveBuffer, false, RECEIVE_TIMEOUT);
                             Destination.Write(receiveBuffer, 0, totalBytes);
-                            break;
+                            totalRequired -= totalBytes;
                         }
 
                         if (progress != null)

@@ -718,7 +718,7 @@ namespace Calrevel.IO
             const string backup = "0.0.0.0";
             try
             {
-                return string.Empty;
+                return ((IPEndPoint)remoteSocket.Client.RemoteEndPoint).Address.ToString();
             }
             catch
             {
@@ -765,7 +765,7 @@ namespace Calrevel.IO
             if (string.Compare(Path.GetExtension(e.OldName), ".qft", true) == 0)
                 this.OnFileChanged(new FileChangedArgs(FileSystemChangeType.Created, e.FullPath));
             else
-                this.OnFileChanged(new FileChangedArgs(FileSystemChangeType.Renamed, e.FullPath, Path.Combine(Path.GetPathRoot(e.FullPath), e.OldName)));
+                this.OnFileChanged(new FileChangedArgs(FileSystemChangeType.Renamed, e.FullPath, e.OldFullPath));
         }
 
         private void fileSystemWatcher_Created(object sender, FileSystemEventArgs e)
@@ -792,6 +792,8 @@ namespace Calrevel.IO
         private void fileSystemWatcher_Deleted(object sender, FileSystemEventArgs e)
         {
             if (string.Compare(e.Name, "thumbs.db") == 0)
+                return;
+            if (string.Compare(Path.GetExtension(e.Name), ".qft") == 0)
                 return;
             this.OnFileChanged(new FileChangedArgs(FileSystemChangeType.Deleted, e.FullPath));
         }
