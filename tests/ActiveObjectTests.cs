@@ -14,6 +14,7 @@ namespace Calrevel.Tests
         {
             public Worker() { StartupActiveObject("worker"); }
             public void Shutdown() { ShutdownActiveObject(); }
+            public void Restart(string name) { StartupActiveObject(name); }
         }
 
         class Value : ActiveObject.CommandResult
@@ -66,6 +67,34 @@ namespace Calrevel.Tests
             var mine = new ActiveObject.CommandResult();
             Assert.Same(mine, worker.RunTask(() => new ActiveObject.CommandResult { Success = true }, mine).Result);
             Assert.Same(mine, worker.RunPriorityTask(() => new ActiveObject.CommandResult { Success = true }, mine).Result);
+        }
+
+        [Fact]
+        public void RestartDuringAJobLongerThanTheShutdownWaitLeavesOneWorker()
+        {
+            var worker = new Worker();
+            var oldJob = new ManualResetEventSlim();
+            var newJob = new ManualResetEventSlim();
+            try
+            {
+                worker.RunTask(() => { oldJob.Wait(30000); return new ActiveObject.CommandResult { Success = true }; }, Failed);
+                Thread.Sleep(100);
+                worker.Restart("second");
+                worker.RunTask(() => { newJob.Wait(5000); return new ActiveObject.CommandResult { Success = true }; }, Failed);
+                oldJob.Set();
+                Thread.Sleep(200);
+                var next = worker.RunTask(() => new Value { Success = true, Text = Thread.CurrentThread.Name }, Failed);
+                Thread.Sleep(200);
+                newJob.Set();
+                Assert.True(next.Wait(5000));
+                Assert.Equal("second", ((Value)next.Result).Text);
+            }
+            finally
+            {
+                oldJob.Set();
+                newJob.Set();
+                worker.Shutdown();
+            }
         }
 
         [Fact]

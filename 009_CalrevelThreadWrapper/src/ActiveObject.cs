@@ -118,6 +118,9 @@ namespace Calrevel.ThreadWrapper
 
             // Wait for the thread give it time to wind down
             if (threadWorker != null) threadWorker.Join(10000);
+            // A worker still busy after the wait sees that it is no longer threadWorker and ends
+            // once its job returns.
+            threadWorker = null;
 
             // The worker thread is closed so the queue should be idle
             if (priorityJobQueue != null) ClearQueue(priorityJobQueue);
@@ -170,12 +173,14 @@ namespace Calrevel.ThreadWrapper
         }
 
         /// <summary>
-        /// Worker loop, which runs until IsRunningActiveObject becomes false.
+        /// Worker loop, which runs until IsRunningActiveObject becomes false or a restart has put
+        /// another worker in its place, so a worker whose job outlasted the shutdown join never
+        /// runs beside its successor.
         /// </summary>
         private void Run()
         {
             TaskCompletionSource<CommandResult> t = null;
-            while (IsRunningActiveObject)
+            while (IsRunningActiveObject && threadWorker == Thread.CurrentThread)
             {
                 try
                 {
