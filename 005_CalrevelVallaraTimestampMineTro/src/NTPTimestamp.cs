@@ -65,6 +65,8 @@ namespace Calrevel.Vallara.Timestamp.MineTro
 
         protected virtual void Dispose ([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
+            // Releases the native block that Startup made, if Shutdown has not already.
+            Shutdown();
         }
 
         public void Dispose ()
