@@ -60,13 +60,14 @@ namespace Calrevel.HardwareConfig
 
         private static void SetMotherboardType()
         {
-            var searcher = new ManagementObjectSearcher("select * from Win32_Processor");
-            var processorCollection = searcher.Get();
+            using var searcher = new ManagementObjectSearcher("select * from Win32_Processor");
+            using var processorCollection = searcher.Get();
             // If WMI returns no processors, no profile is applied and every property keeps its
             // default: Unknown enums, false flags and null strings.
             var name = String.Empty;
 
             foreach (ManagementObject processor in processorCollection)
+            using (processor)
             {                
                 // Value.ToString() throws if the Name property is null; only an empty or
                 // whitespace name reaches the fallback below.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace System.Management
 {
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         internal ManagementObject(Dictionary<string, object> values)
         {
@@ -11,6 +11,13 @@ namespace System.Management
         }
 
         public PropertyDataCollection Properties { get; private set; }
+
+        /// <summary>
+        /// Holds no WMI handle, so there is nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
     public class PropertyDataCollection

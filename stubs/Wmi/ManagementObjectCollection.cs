@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace System.Management
 {
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, System.IDisposable
     {
         private readonly List<ManagementObject> objects;
 
@@ -16,6 +16,13 @@ namespace System.Management
         public IEnumerator GetEnumerator()
         {
             return objects.GetEnumerator();
+        }
+
+        /// <summary>
+        /// Holds no WMI handle, so there is nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

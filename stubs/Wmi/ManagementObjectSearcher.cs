@@ -11,7 +11,7 @@ namespace System.Management
     /// /proc/cpuinfo, or of the file in cpuinfo form that WMI_CPUINFO names; other queries find
     /// nothing.
     /// </summary>
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string query;
 
@@ -45,6 +45,13 @@ namespace System.Management
             foreach (var name in names.Values)
                 processors.Add(new ManagementObject(new Dictionary<string, object> { { "Name", name } }));
             return new ManagementObjectCollection(processors);
+        }
+
+        /// <summary>
+        /// Holds no WMI handle, so there is nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }
