@@ -103,12 +103,55 @@ namespace Calrevel.Tests
         }
 
         [Fact]
-        public void SecondServerOnABoundEndPointThrows()
+        public void TimedOutConnectAndDisconnectAreEndedOnceAndReported()
+        {
+            var endPoint = FreeEndPoint();
+            var results = new BlockingCollection<string>();
+            using (new TcpServerSocket(new List<ListenerPortHandler> { new ListenerPortHandler { ipEndPoint = endPoint, newSocketAcceptedHandler = s => { } } }))
+            using (var connector = new TcpConnectorClientSocket(endPoint, new EndIOCallbacks
+            {
+                endConnect = ar => results.Add(ar == null ? "connect failed" : "connected"),
+                endDisconnect = ar => results.Add(ar == null ? "disconnect failed" : "disconnected"),
+            }))
+            {
+                connector.ConnectSync(0);
+                Assert.Equal("connected", Take(results));
+                connector.DisconnectSync(0);
+                Assert.Equal("disconnected", Take(results));
+            }
+        }
+
+        [Fact]
+        public void SecondServerOnABoundEndPointThrowsAndReleasesTheEndPointsItBound()
         {
             var handlers = new List<ListenerPortHandler> { new ListenerPortHandler { ipEndPoint = FreeEndPoint(), newSocketAcceptedHandler = s => s.Close() } };
             using (new TcpServerSocket(handlers))
             {
                 Assert.ThrowsAny<SocketException>(() => new TcpServerSocket(handlers));
+                var free = new ListenerPortHandler { ipEndPoint = FreeEndPoint(), newSocketAcceptedHandler = s => s.Close() };
+                Assert.ThrowsAny<SocketException>(() => new TcpServerSocket(new List<ListenerPortHandler> { free, handlers[0] }));
+                using (new TcpServerSocket(new List<ListenerPortHandler> { free })) { }
+            }
+        }
+
+        [Fact]
+        public void ServerKeepsAcceptingAfterAHandlerThrows()
+        {
+            var endPoint = FreeEndPoint();
+            var accepted = new BlockingCollection<Socket>();
+            using (new TcpServerSocket(new List<ListenerPortHandler> { new ListenerPortHandler { ipEndPoint = endPoint, newSocketAcceptedHandler = s =>
+                {
+                    accepted.Add(s);
+                    if (accepted.Count == 1)
+                        throw new InvalidOperationException("handler failed");
+                } } }))
+            using (var first = new TcpClient())
+            using (var second = new TcpClient())
+            {
+                first.Connect(endPoint);
+                Take(accepted).Close();
+                second.Connect(endPoint);
+                Take(accepted).Close();
             }
         }
     }

@@ -100,6 +100,9 @@ namespace Calrevel.Network
             if (_disposed)
                 return;
 
+            // Shutdown the base class first, so no queued receive can still use the socket.
+            base.ShutdownActiveObject();
+
             // The socket is disposed only on the explicit path; the finalizer path leaves it to
             // its own finalizer.
             if (disposing)
@@ -107,9 +110,6 @@ namespace Calrevel.Network
                 igmpSocket.Dispose();
                 igmpSocket = null;
             }
-
-            // Shutdown the base class
-            base.ShutdownActiveObject();
 
             // Indicate that the instance has been disposed.
             _disposed = true;

@@ -82,12 +82,21 @@ namespace Calrevel.Network
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.Igmp);
             if (null != socket)
             {
-                // ReceiveAll needs a bound socket, so Bind comes first.
-                socket.Bind(new IPEndPoint(IPAddress.Parse(GetLocalIPAddress()), 0));
-                byte[] iOControlCode = BitConverter.GetBytes((int)1);
-                // Turns on receive-all mode for the bound interface, with 1 meaning on. On Windows
-                // this normally needs administrator rights.
-                socket.IOControl(IOControlCode.ReceiveAll, iOControlCode, iOControlCode);
+                try
+                {
+                    // ReceiveAll needs a bound socket, so Bind comes first.
+                    socket.Bind(new IPEndPoint(IPAddress.Parse(GetLocalIPAddress()), 0));
+                    byte[] iOControlCode = BitConverter.GetBytes((int)1);
+                    // Turns on receive-all mode for the bound interface, with 1 meaning on. On
+                    // Windows this normally needs administrator rights.
+                    socket.IOControl(IOControlCode.ReceiveAll, iOControlCode, iOControlCode);
+                }
+                catch (Exception)
+                {
+                    // The raw socket is closed before the failure reaches the caller.
+                    socket.Close();
+                    throw;
+                }
             }
         }
         public void BeginReceive(byte[] receiveBuffer, int offset, int size)

@@ -102,9 +102,10 @@ namespace Calrevel.Network
             byte[] buffer = new Byte[bytesToRead];
             try
             {
-                // A short read drops what was read and reports nothing.
-                if (serialPort.Read(buffer, 0, buffer.Length) != bytesToRead)
-                    return false;
+                // A short read hands on only the bytes it read.
+                int bytesRead = serialPort.Read(buffer, 0, buffer.Length);
+                if (bytesRead != bytesToRead)
+                    Array.Resize(ref buffer, bytesRead);
             }
             catch (Exception)
             {

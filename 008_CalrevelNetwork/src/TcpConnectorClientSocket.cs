@@ -40,11 +40,11 @@ namespace Calrevel.Network
         void PingCompleted(PingReply pingReply)
         {
             // Ping runs alongside the connect and only logs; its result never affects connect
-            // success.
-            if (pingReply.Status == IPStatus.Success)
+            // success. A ping that failed with an error or was cancelled has no reply.
+            if (pingReply != null && pingReply.Status == IPStatus.Success)
                 VLogger.Skills.LogInformation("Ping to {0} successfull.", pingReply.Address);
             else
-                VLogger.Skills.LogWarning("Ping to {0} failed with status {1} !!!", pingReply.Address, pingReply.Status);
+                VLogger.Skills.LogWarning("Ping to {0} failed with status {1} !!!", pingReply?.Address ?? remoteEndPoint.Address, pingReply?.Status);
         }
 
         /// <summary>
@@ -105,9 +105,9 @@ namespace Calrevel.Network
             // Time-out occur.
             try
             {
-                // On timeout this blocks until the connect finishes; any exception is swallowed
-                // and false is returned.
-                socket.EndConnect(ar);
+                // On timeout this blocks until the connect finishes and false is returned. The
+                // connect is ended by ConnectCallback alone, which tells the listeners.
+                ar.AsyncWaitHandle.WaitOne();
             }
             catch (Exception) { }
 
@@ -170,8 +170,8 @@ namespace Calrevel.Network
             return iar;
         }
         /// <summary>
-        /// Same contract as ConnectSync, but an exception from EndDisconnect after a timeout is not
-        /// caught here.
+        /// Same contract as ConnectSync: after a timeout it waits for the disconnect to finish,
+        /// which DisconnectCallback ends.
         /// </summary>
         public bool DisconnectSync(int milliSecondsTimeout = 30000)
         {
@@ -185,7 +185,7 @@ namespace Calrevel.Network
                 return true;
 
             //Time-out occur.
-            socket.EndDisconnect(ar);
+            ar.AsyncWaitHandle.WaitOne();
 
             return false;
         }

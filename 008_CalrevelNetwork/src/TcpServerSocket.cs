@@ -102,6 +102,8 @@ namespace Calrevel.Network
             {
                 try
                 {
+                    // The endpoints bound before the failure are released.
+                    listeners.ForEach(l => l.listener.Close());
                     listeners.Clear();
                 }
                 catch (Exception)
@@ -115,18 +117,22 @@ namespace Calrevel.Network
         {
             Socket socketListener = (Socket)ar.AsyncState;
 
-            // Any exception here, including EndAccept throwing once Dispose has closed the socket,
-            // ends this endpoint's accept loop, because the next BeginAccept is never reached.
+            // EndAccept throws once Dispose has closed the socket, which ends this endpoint's
+            // accept loop. A failed accept or a handler that throws posts the next accept in the
+            // catch below.
             try 
             {
                 Socket acceptedSocket = socketListener.EndAccept(ar);
                 // Matching compares the configured endpoint with LocalEndPoint. An endpoint
-                // configured with port 0 binds to a different port, finds no match, and stops
-                // accepting.
+                // configured with port 0 binds to a different port, finds no match, closes the
+                // client and stops accepting.
                 Listener listener = listeners.Find(l => l.listenerPortHandler.ipEndPoint.Equals(socketListener.LocalEndPoint));
 
                 if (null == listener) 
+                {
+                    acceptedSocket.Close();
                     return;
+                }
                 
                 // The next accept is posted only after the handler returns, so a slow handler
                 // holds back further connections on that endpoint.
@@ -136,6 +142,14 @@ namespace Calrevel.Network
             }
             catch (Exception)
             {
+                if (!_disposed)
+                {
+                    try
+                    {
+                        socketListener.BeginAccept(AcceptCallback, socketListener);
+                    }
+                    catch (Exception) { /** closed by Dispose **/ }
+                }
             }
 
         }
