@@ -5,6 +5,7 @@ using System.Resources;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 using Calrevel.Vallara.Common;
 using ControllerAssignmentWizard;
@@ -120,6 +121,11 @@ namespace Calrevel.Tests
             var error = Assert.Throws<AggregateException>(() => viewModel.changeIPAddress("192.0.2.x", "255.255.0.0", "192.0.2.1", "192.0.2.3").Wait());
             Assert.IsType<FormatException>(error.InnerException);
             Assert.Equal("192.0.2.50", controller.IPv4Address.ToString());
+
+            // A change the node never shows ends the wait with false.
+            var wait = Task.Run(() => viewModel.WaitForChanges("renamed", "192.0.2.x"));
+            Assert.True(wait.Wait(40000));
+            Assert.False(wait.Result);
         }
     }
 }

@@ -48,9 +48,9 @@ namespace ControllerAssignmentWizard
             // This must be constructed on the UI thread, because every discovery update is
             // marshalled back through this dispatcher.
             this.dispatcher = Dispatcher.CurrentDispatcher;
-            // The server is created on first access to Value, and that access is not thread-safe
-            // (isThreadSafe false).
-            this.vallaraNetworkDiscoveryServer = new Lazy<VallaraNetworkDiscoveryServer>(false);
+            // The server is created on first access to Value; that access is thread-safe, so the
+            // background start and a UI call never create two servers.
+            this.vallaraNetworkDiscoveryServer = new Lazy<VallaraNetworkDiscoveryServer>(true);
             this.AvailableNodes = new ObservableCollection<DiscoveryIdentity>();
             this.Controllers = new ObservableCollection<DiscoveryIdentity>();
             // The selection starts as an empty identity, not null.
@@ -131,7 +131,7 @@ namespace ControllerAssignmentWizard
                 // Reading Value creates a server if none exists yet, so a server is shut down and
                 // then replaced whether or not discovery ran before.
                 vallaraNetworkDiscoveryServer.Value.Shutdown();
-                    vallaraNetworkDiscoveryServer = new Lazy<VallaraNetworkDiscoveryServer>(false);
+                    vallaraNetworkDiscoveryServer = new Lazy<VallaraNetworkDiscoveryServer>(true);
 
                     //initialize observable collections
                     controllers.Clear();
@@ -333,11 +333,9 @@ namespace ControllerAssignmentWizard
                     var vallaraNode = vallaraNodes.Where(n => n.MacAddress.SequenceEqual(nodeMac)).FirstOrDefault();
                     if (vallaraNode != null)
                     {
-                        // Fire-and-forget: the send results are not awaited.
-                        Task.Factory.StartNew(() => 
-                        {
-                            return sendBlinkMessage(vallaraNode, false);
-                        });
+                        // Fire-and-forget: the send results are not awaited. The call is made on
+                        // this thread, so its change to blinkingNodes is done before the Clear below.
+                        _ = sendBlinkMessage(vallaraNode, false);
                     }
                 }
                 blinkingNodes.Clear();
@@ -373,10 +371,12 @@ namespace ControllerAssignmentWizard
             hasChanged = false;
             changesHaveChanged = new ManualResetEvent(false);
             CheckForChanges(nodeName, ipAddress);
-            // Blocks the calling thread with no timeout until a timer tick sees the requested
-            // values. Set is only called after hasChanged is made true.
-            changesHaveChanged.WaitOne();
+            // Blocks the calling thread until a timer tick sees the requested values, or for at most
+            // 30 s, after which false is returned. Set is only called after hasChanged is made true.
+            changesHaveChanged.WaitOne(30000);
             waitTimer.Stop();
+            waitTimer.Dispose();
+            changesHaveChanged.Dispose();
             if (hasChanged)
             {
                 return true;

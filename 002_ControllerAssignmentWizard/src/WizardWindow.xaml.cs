@@ -93,8 +93,7 @@ namespace ControllerAssignmentWizard
 
             // The TextChanged handlers are taken off while the fields are cleared and filled in,
             // so filling them from the selected node does not enable or disable any text box. They
-            // go back on only after the try block finishes normally; after an exception they stay
-            // detached.
+            // go back on once the try block ends, whether or not it failed.
             this.SetName.TextChanged -= this.SetName_TextChanged;
             this.SetIP.TextChanged -= this.SetNetwork_TextChanged;
             this.SetGateway.TextChanged -= this.SetNetwork_TextChanged;
@@ -122,12 +121,15 @@ namespace ControllerAssignmentWizard
 
                         bool classified = false;
                         // Each attempt returns whether the controller took the assignment; at most
-                        // five attempts are made, and the page moves on and reports success even
-                        // if all five return false.
+                        // five attempts are made, and if all five return false the wizard goes
+                        // back to the selection page, as after an error.
                         for (int i = 0; i < 5 && !classified; ++i)
                         {
                             classified = await this.viewModel.AssignController(assignedNode);
                         }
+
+                        if (!classified)
+                            throw new InvalidOperationException("The node did not take the controller role.");
 
                         this.updateDescription.Text = WizardResources.labelSuccess;
 
@@ -139,9 +141,9 @@ namespace ControllerAssignmentWizard
 
                         this.SetName.Text = assignedNode.HostName;
                         this.SetIP.Text = assignedNode.IPv4Address.ToString();
-                        this.SetGateway.Text = assignedNode.DefaultGateway.ToString();
-                        this.SetDNS.Text = assignedNode.PrimaryDNS.ToString();
-                        this.SetSubnet.Text = assignedNode.Subnet.ToString();
+                        this.SetGateway.Text = assignedNode.DefaultGateway?.ToString();
+                        this.SetDNS.Text = assignedNode.PrimaryDNS?.ToString();
+                        this.SetSubnet.Text = assignedNode.Subnet?.ToString();
                     }
                     else
                     {
@@ -158,12 +160,15 @@ namespace ControllerAssignmentWizard
                         this.updateText.SetValue(Canvas.TopProperty, 32d);
 
                         bool disclassified = false;
-                        // Same five-attempt limit as assign; the success text below is shown
-                        // whether or not any attempt returned true.
+                        // Same five-attempt limit as assign; the success text below is shown only
+                        // when an attempt returned true.
                         for (int i = 0; i < 5 && !disclassified; ++i)
                         {
                             disclassified = await this.viewModel.UnAssignController(unassignedNode);
                         }
+
+                        if (!disclassified)
+                            throw new InvalidOperationException("The controller did not give up its role.");
 
                         this.updateDescription.Text = WizardResources.labelDeactivateSuccess;
                         this.updateController.NextPage = "finalUnassigned";
@@ -189,25 +194,30 @@ namespace ControllerAssignmentWizard
 
                         this.SetName.Text = changeNode.HostName;
                         this.SetIP.Text = changeNode.IPv4Address.ToString();
-                        this.SetGateway.Text = changeNode.DefaultGateway.ToString();
-                        this.SetDNS.Text = changeNode.PrimaryDNS.ToString();
-                        this.SetSubnet.Text = changeNode.Subnet.ToString();
+                        this.SetGateway.Text = changeNode.DefaultGateway?.ToString();
+                        this.SetDNS.Text = changeNode.PrimaryDNS?.ToString();
+                        this.SetSubnet.Text = changeNode.Subnet?.ToString();
                     }
                     else
                     {
                         e.NewSelectedPage = e.OldSelectedPage;
                     }
                 }
-
+            }
+            catch (Exception)
+            {
+                // The wizard has already shown this page by the time an awaited call fails, so it
+                // is sent back to the selection page.
+                e.NewSelectedPage = e.OldSelectedPage;
+                ActiproSoftware.Windows.Controls.Wizard.WizardCommands.GoToPage.Execute(e.OldSelectedPage, this.wizard);
+            }
+            finally
+            {
                 this.SetName.TextChanged += this.SetName_TextChanged;
                 this.SetIP.TextChanged += this.SetNetwork_TextChanged;
                 this.SetGateway.TextChanged += this.SetNetwork_TextChanged;
                 this.SetDNS.TextChanged += this.SetNetwork_TextChanged;
                 this.SetSubnet.TextChanged += this.SetNetwork_TextChanged;
-            }
-            catch (Exception)
-            {
-                e.NewSelectedPage = e.OldSelectedPage;
             }
         }
 
@@ -254,9 +264,11 @@ namespace ControllerAssignmentWizard
             {
                 this.AssignToID.Text = assignedNode.SerialNumber;
                 this.AssignToIP.Text = assignedNode.Address.ToString();
-                this.AssignToSubnet.Text = assignedNode.Subnet.ToString();
-                this.AssignToDNS.Text = assignedNode.PrimaryDNS.ToString();
-                this.AssignToGateway.Text = assignedNode.DefaultGateway.ToString();
+                // Subnet, DNS and gateway may be null on a node that is not assigned yet, which
+                // leaves the field empty.
+                this.AssignToSubnet.Text = assignedNode.Subnet?.ToString();
+                this.AssignToDNS.Text = assignedNode.PrimaryDNS?.ToString();
+                this.AssignToGateway.Text = assignedNode.DefaultGateway?.ToString();
                 this.assignController.NextButtonEnabled = true;
             }
         }
@@ -402,7 +414,7 @@ namespace ControllerAssignmentWizard
         /// </summary>
         /// <param name="sender">This object rpresent the unselecting page in wizard.</param>
         /// <param name="e">This object represent the unselecting page in wizard event arguments.</param>
-        private async void updateController_Unselecting(object sender, ActiproSoftware.Windows.Controls.Wizard.WizardSelectedPageChangeEventArgs e)
+        private void updateController_Unselecting(object sender, ActiproSoftware.Windows.Controls.Wizard.WizardSelectedPageChangeEventArgs e)
         {
             bool didChange = false;
 
@@ -411,11 +423,13 @@ namespace ControllerAssignmentWizard
             if (e.NewSelectedPage == this.finalAssigned || e.NewSelectedPage == this.finalUnassigned || e.NewSelectedPage == this.finalChanged)
             {
                 // A blank or whitespace-only name is skipped, so the controller's current name is
-                // left as it is.
+                // left as it is. The messages are not awaited: the wizard reads e.Cancel and
+                // e.NewSelectedPage as soon as this handler returns, so the redirect below must be
+                // set first. WaitForChanges then waits for the node to show the change.
                 if (!string.IsNullOrWhiteSpace(this.SetName.Text))
                 {
                     didChange = true;
-                    await this.viewModel.changeNodeName(this.SetName.Text);
+                    _ = this.viewModel.changeNodeName(this.SetName.Text);
                 }
 
                 // The network settings go out as a single call and only when all four fields hold
@@ -426,10 +440,10 @@ namespace ControllerAssignmentWizard
                     !string.IsNullOrWhiteSpace(this.SetDNS.Text))
                 {
                     didChange = true;
-                    await this.viewModel.changeIPAddress(this.SetIP.Text,
-                                                         this.SetSubnet.Text,
-                                                         this.SetGateway.Text,
-                                                         this.SetDNS.Text);
+                    _ = this.viewModel.changeIPAddress(this.SetIP.Text,
+                                                             this.SetSubnet.Text,
+                                                             this.SetGateway.Text,
+                                                             this.SetDNS.Text);
                 }
 
                 // When neither the name nor the network settings were sent, the page change is
@@ -589,7 +603,9 @@ namespace ControllerAssignmentWizard
         {
             Slider blinkSlider = sender as Slider;
             // ValueChanged is hooked up when the slider loads instead of in XAML, so it is
-            // attached to each slider created from the item template.
+            // attached to each slider created from the item template. Loaded runs again each time
+            // the page is shown, so the handler is first taken off to stay attached once.
+            blinkSlider.ValueChanged -= new RoutedPropertyChangedEventHandler<double>(this.Slider_ValueChanged);
             blinkSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(this.Slider_ValueChanged);
         }
 
