@@ -37,11 +37,15 @@ namespace Calrevel.Tests
             Assert.Equal(VerticalRefreshRate.FR_60, output.RefreshRate);
             Assert.Equal(OutputSyncType.posHnegV, reduced.ToOutputConfig().SyncType);
             Assert.Equal(VerticalRefreshRate.FR_59_94, VesaFormats.GenerateVesaFormat(1920, 1080, false, 59.94f).ToOutputConfig().RefreshRate);
+            Assert.Equal(VerticalRefreshRate.FR_30, VesaFormats.GenerateVesaFormat(1920, 1080, false, 30).ToOutputConfig().RefreshRate);
+            Assert.Equal(VerticalRefreshRate.FR_29_97, VesaFormats.GenerateVesaFormat(1920, 1080, false, 29.97f).ToOutputConfig().RefreshRate);
+            // CVT gives a 15:9 raster such as 1280x768 a 7-line vertical sync.
+            Assert.Equal(7f, VesaFormats.GenerateVesaFormat(1280, 768, false, 60).VSyncWidth);
 
             var fifty = VesaFormats.GenerateOutputConfig(1920, 1080, false, VerticalRefreshRate.FR_50);
             Assert.Equal(VerticalRefreshRate.FR_50, fifty.RefreshRate);
             Assert.Equal(VesaFormats.GenerateVesaFormat(1920, 1080, false, 50).HTotal, fifty.HTotal);
-            Assert.Equal(2080, VesaFormats.GenerateOutputConfig(1920, 1080, false, 60f).HTotal);
+            Assert.Equal(normal.HTotal, VesaFormats.GenerateOutputConfig(1920, 1080, false, 60f).HTotal);
 
             // Interlaced timings are worked out per field (540 lines) at twice the rate: 540 + 39 + 3 lines a field.
             var interlaced = VesaFormats.GenerateVesaFormat(1920, 1080, true, 60);
@@ -77,6 +81,7 @@ namespace Calrevel.Tests
             Assert.Equal(61, catalogue.Count);
             Assert.Equal(Enum.GetValues(typeof(FactoryOutputFormat)).Cast<FactoryOutputFormat>().ToArray(), catalogue.Keys.ToArray());
             Assert.All(catalogue, pair => Assert.Equal((int)pair.Key, pair.Value.ID));
+            Assert.All(catalogue.Values, c => Assert.True(c.HActive + c.HFrontPorch + c.HSyncWidth < c.HTotal, c.Name));
             Assert.Equal("640 x 480 @ 59.94Hz", catalogue.ToString(FactoryOutputFormat.VGA_59));
             Assert.Equal("1920 x 1080 @ 50Hz", catalogue.ToString(FactoryOutputFormat.p1080_50));
 
@@ -106,6 +111,8 @@ namespace Calrevel.Tests
         {
             Assert.True(OutputConfigFactorySortedList.CanFrameLock(FactoryOutputFormat.VGA_59, FieldRate.NTSC));
             Assert.False(OutputConfigFactorySortedList.CanFrameLock(FactoryOutputFormat.VGA_50, FieldRate.NTSC));
+            Assert.True(OutputConfigFactorySortedList.CanFrameLock(FactoryOutputFormat.MicroTile_1x3_59, FieldRate.NTSC));
+            Assert.True(OutputConfigFactorySortedList.CanFrameLock(FactoryOutputFormat.p1080_Q4K_59, FieldRate.NTSC));
             Assert.True(OutputConfigFactorySortedList.CanFrameLock(VerticalRefreshRate.FR_100, FieldRate.PAL));
             Assert.False(OutputConfigFactorySortedList.CanFrameLock(VerticalRefreshRate.FR_60, FieldRate.FR_29_97));
             Assert.True(OutputConfigFactorySortedList.CanFrameLock(VerticalRefreshRate.FR_48, FieldRate.FR_24));

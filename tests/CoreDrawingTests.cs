@@ -57,6 +57,8 @@ namespace Calrevel.Tests
             Assert.Equal(255f, Transforms.Gamma(1, 2.2f, 255), 3);
             // Below the 0.018 toe the curve is a straight line.
             Assert.Equal(2 * Transforms.Gamma(0.005f, 2.2f, 1000), Transforms.Gamma(0.01f, 2.2f, 1000), 0);
+            // The linear toe meets the power curve at the 0.018 break.
+            Assert.Equal(Transforms.Gamma(0.018f, 2.2f, 1000), Transforms.Gamma(0.0179f, 2.2f, 1000), 2);
             Assert.Equal(0f, Transforms.Ease(0, 0.2f, 0.2f));
             Assert.Equal(0.5f, Transforms.Ease(0.5f, 0.2f, 0.2f), 4);
             Assert.Equal(1f, Transforms.Ease(1, 0.2f, 0.2f));

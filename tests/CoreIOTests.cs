@@ -110,7 +110,13 @@ namespace Calrevel.Tests
                 Assert.Equal(FileSystemChangeType.Changed, change.ChangeType);
                 Assert.False(changes.TryTake(out change, 500));
 
-                File.AppendAllText(file, "more");
+                // A change followed by a deletion within the quiet period reports the deletion.
+                File.AppendAllText(file, "changed");
+                File.Delete(file);
+                Assert.True(changes.TryTake(out change, 5000));
+                Assert.Equal(FileSystemChangeType.Deleted, change.ChangeType);
+
+                File.WriteAllText(file, "more");
                 Thread.Sleep(30);
                 monitor.Shutdown();
                 Assert.False(changes.TryTake(out change, 500));

@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Calrevel.IO;
 using Xunit;
 
@@ -44,6 +46,39 @@ namespace Calrevel.Tests
             return client;
         }
 
+        /// <summary>
+        /// A server for one connection that answers each command (without its '?' and '\r') as
+        /// answer says, and hangs up after answering the command that starts with closeAfter.
+        /// </summary>
+        static int FakeServer(Func<string, byte[]> answer, string closeAfter)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                using (var connection = listener.AcceptTcpClient())
+                using (var stream = connection.GetStream())
+                {
+                    var command = new StringBuilder();
+                    for (int b = stream.ReadByte(); b != -1; b = stream.ReadByte())
+                    {
+                        if (b != '\r')
+                        {
+                            command.Append((char)b);
+                            continue;
+                        }
+                        var reply = answer(command.ToString().TrimStart('?'));
+                        stream.Write(reply, 0, reply.Length);
+                        if (command.ToString().TrimStart('?').StartsWith(closeAfter))
+                            break;
+                        command.Clear();
+                    }
+                }
+                listener.Stop();
+            }) { IsBackground = true }.Start();
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
         [Fact]
         public void FilesTravelBothWaysWithAndWithoutCompression()
         {
@@ -68,6 +103,46 @@ namespace Calrevel.Tests
                 }
                 finally { client.Shutdown(); }
             }
+        }
+
+        [Fact]
+        public void BrokenTransfersAreReportedAndKeepTheOldFile()
+        {
+            var logs = NLogCapture.Start();
+            File.WriteAllText(Path.Combine(root, "partial.bin"), "old");
+            using (var uploader = new TcpClient())
+            {
+                uploader.Connect(IPAddress.Loopback, port);
+                var upload = Encoding.ASCII.GetBytes("?CRE1partial.bin\r00000100" + new string('x', 10));
+                uploader.GetStream().Write(upload, 0, upload.Length);
+            }
+            var until = DateTime.Now.AddSeconds(5);
+            while (!logs.ToList().Any(l => l.Contains("Failed to receive entire file")) && DateTime.Now < until)
+                Thread.Sleep(20);
+            Assert.Contains(logs.ToList(), l => l.Contains("Failed to receive entire file: 90 bytes"));
+            Assert.Equal("old", File.ReadAllText(Path.Combine(root, "partial.bin")));
+
+            // The server reports 100 bytes but hangs up after 10.
+            int fakePort = FakeServer(command => command.StartsWith("CRE0") ? BitConverter.GetBytes(100L)
+                : command.StartsWith("CRE2") ? new byte[10] : new byte[] { 1 }, "CRE2");
+            var client = new QFTClient();
+            Assert.True(client.Startup(IPAddress.Loopback, fakePort, false));
+            string local = Path.Combine(this.local, "short.bin");
+            try { Assert.False(client.ReceiveFile("short.bin", local)); }
+            finally { client.Shutdown(); }
+            Assert.False(File.Exists(local));
+        }
+
+        [Fact]
+        public void AFailedKeepAlivePingClosesTheConnection()
+        {
+            var client = new QFTClient();
+            Assert.True(client.Startup(IPAddress.Loopback, FakeServer(command => new byte[0], "CREA"), false));
+            var until = DateTime.Now.AddSeconds(5);
+            while (client.Connected && DateTime.Now < until)
+                Thread.Sleep(20);
+            Assert.False(client.Connected);
+            client.Shutdown();
         }
 
         [Fact]
@@ -144,6 +219,8 @@ namespace Calrevel.Tests
         {
             var changes = new BlockingCollection<FileChangedArgs>();
             server.FileChanged += (sender, args) => changes.Add(args);
+            // A restart keeps the subscribers.
+            server.Startup();
             string upload = Path.Combine(local, "up.png");
             File.WriteAllText(upload, "upload");
             var client = Connect(false);

@@ -231,7 +231,7 @@ namespace Calrevel.Common
                     vActive: 1536,
                     vFP: 3.0f,
                     vSync: 3.0f,
-                    hTotal: 2380,
+                    hTotal: 2800,
                     hActive: 2048,
                     hFP: 152,
                     hSync: 224,
@@ -1438,7 +1438,7 @@ namespace Calrevel.Common
                    vActive: 2160,
                    vFP: 3.0f,
                    vSync: 10.0f,
-                   hTotal: 2190,
+                   hTotal: 2656,
                    hActive: 1920,
                    hFP: 140,
                    hSync: 208,
@@ -1456,8 +1456,9 @@ namespace Calrevel.Common
         }
 
         /// <summary>
-        /// Uses the format's enum name, so the lock check depends on the second
-        /// underscore-separated token of that name.
+        /// Uses the format's enum name, so the lock check depends on the rate token of that name:
+        /// the second underscore-separated token, or the third after a layout token such as "1x3"
+        /// or "Q4K".
         /// </summary>
         public static bool CanFrameLock(FactoryOutputFormat format, FieldRate viRate)
         {
@@ -1509,8 +1510,7 @@ namespace Calrevel.Common
         }
 
         /// <summary>
-        /// Decides lock compatibility by string comparison on the second underscore-separated token
-        /// of an enum name. Renaming VerticalRefreshRate or FactoryOutputFormat members changes the
+        /// Decides lock compatibility by string comparison on the rate token of an enum name. Renaming VerticalRefreshRate or FactoryOutputFormat members changes the
         /// result.
         /// </summary>
         private static bool canFrameLock(string s, FieldRate viRate)
@@ -1520,6 +1520,10 @@ namespace Calrevel.Common
             // "FR_59_94" splits into "FR", "59", "94" and "VGA_59" into "VGA", "59". The name must
             // contain an underscore, because index 1 is read unconditionally.
             var refreshIntegerPortion = s.Split(delimiter, 3);
+            // "MicroTile_1x3_59" and "p1080_Q4K_59" carry a layout token before the rate, which is
+            // skipped so that "59" is checked.
+            if (!refreshIntegerPortion[1].All(char.IsDigit))
+                refreshIntegerPortion = refreshIntegerPortion.Skip(1).ToArray();
 
             switch (viRate)
             {

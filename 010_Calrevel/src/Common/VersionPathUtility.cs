@@ -216,10 +216,10 @@ namespace Calrevel.Common
                 {
                     // Set integer values for major and minor versions
                     // if it can be parsed.
-                    major = Int32.Parse(n);
+                    Int32.TryParse(n, out major);
                     // Both parse calls run only when each segment held at least one digit.
                     // Otherwise major and minor stay 0, even if the other segment had digits.
-                    minor = Int32.Parse(m);
+                    Int32.TryParse(m, out minor);
 
                     // Optimization quota: only if Mayor and Minor have been captured
                     // correctly, then it might be a valid version directory.
@@ -229,7 +229,7 @@ namespace Calrevel.Common
                     {
                         // A missing or digitless third segment leaves build at 0. "APP_1.5" yields
                         // 1.5.0.
-                        build = Int32.Parse(b);
+                        Int32.TryParse(b, out build);
                     }
                 }
             }

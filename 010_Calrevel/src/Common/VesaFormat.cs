@@ -574,7 +574,7 @@ namespace Calrevel.Common
                 case 1250: //5:4
                     return 7;
                 case 1666: //15:9
-                    return 8;
+                    return 7;
                 default:
                     return 10;
             }
@@ -753,8 +753,8 @@ namespace Calrevel.Common
 
         /// <summary>
         /// Bounds are exclusive and tested in ascending order, so a value lands on the first bound
-        /// it is below: 50 gives FR_50, 59.94 gives FR_59_94, 60 gives FR_60, and 120 or more gives
-        /// FR_120.
+        /// it is below: 29.97 gives FR_29_97, 30 gives FR_30, 50 gives FR_50, 59.94 gives FR_59_94,
+        /// 60 gives FR_60, and 120 or more gives FR_120.
         /// </summary>
         private VerticalRefreshRate calculateRate(float vFreq)
         {
@@ -771,6 +771,10 @@ namespace Calrevel.Common
                 return VerticalRefreshRate.FR_25;
             }
             else if (vFreq < 30)
+            {
+                return VerticalRefreshRate.FR_29_97;
+            }
+            else if (vFreq < 48)
             {
                 return VerticalRefreshRate.FR_30;
             }

@@ -73,9 +73,8 @@ namespace Calrevel.Common
         public static CoreOutputConfigBase GenerateOutputConfig(int hActive, int vActive,
             bool interlaced, float frameRate)
         {
-            // This float overload defaults to reduced blanking, while the input-config overload
-            // and the VerticalRefreshRate overload pass false.
-            return GenerateOutputConfig(hActive, vActive, interlaced, frameRate, true);
+            // Normal blanking, as in the other short overloads.
+            return GenerateOutputConfig(hActive, vActive, interlaced, frameRate, false);
         }
 
         public static CoreOutputConfigBase GenerateOutputConfig(int hActive, int vActive,

@@ -352,16 +352,15 @@ namespace Calrevel.Drawing
 							}
 							else if (edgeOption == OutputEdge.Right)
 							{
-								// The right and bottom ramps are measured back from Width and
-								// Height with no -1, so offset 0 with a start of 0 falls one pixel
-								// outside the bitmap.
-								startPoint = new Point(bitmap.Width - edge.BlackLevelRampStart - offset, bounds.Top);
-								endPoint = new Point(bitmap.Width - edge.BlackLevelRampStart - offset, bounds.Bottom - 1);
+								// The right and bottom ramps are measured back from the last
+								// column and row, so offset 0 with a start of 0 is the edge pixel.
+								startPoint = new Point(bitmap.Width - 1 - edge.BlackLevelRampStart - offset, bounds.Top);
+								endPoint = new Point(bitmap.Width - 1 - edge.BlackLevelRampStart - offset, bounds.Bottom - 1);
 							}
 							else if (edgeOption == OutputEdge.Bottom)
 							{
-								startPoint = new Point(bounds.Left, bitmap.Height - edge.BlackLevelRampStart - offset);
-								endPoint = new Point(bounds.Right - 1, bitmap.Height - edge.BlackLevelRampStart - offset);
+								startPoint = new Point(bounds.Left, bitmap.Height - 1 - edge.BlackLevelRampStart - offset);
+								endPoint = new Point(bounds.Right - 1, bitmap.Height - 1 - edge.BlackLevelRampStart - offset);
 							}
 							else
 								continue;

@@ -209,7 +209,7 @@ namespace Calrevel.Drawing
 
 			float xScale = t * maxValue;
 			if (xScale < (Xbreak * maxValue))
-				PowerResult = (float)Math.Round(Aslope * xScale);
+				PowerResult = Aslope * xScale;
 			else
 				PowerResult = (((Yint * (float)Math.Pow(t, gamma)) + (1 - Yint)) * maxValue);
 

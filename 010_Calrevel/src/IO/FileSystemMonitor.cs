@@ -76,14 +76,18 @@ namespace Calrevel.IO
 				watcher = null;
 			}
 
-			// Destroy the timer.
-			if (notificationTimer != null)
+			// Destroy the timer, under the lock that the callback and the event handlers take to
+			// clear or create it.
+			lock (pendingItemsLock)
 			{
-				// The timer is stopped before it is disposed. A callback already running can still
-				// see IsRunning as false and returns.
-				notificationTimer.Change(-1, -1);
-				notificationTimer.Dispose();
-				notificationTimer = null;
+				if (notificationTimer != null)
+				{
+					// The timer is stopped before it is disposed. A callback already running can
+					// still see IsRunning as false and returns.
+					notificationTimer.Change(-1, -1);
+					notificationTimer.Dispose();
+					notificationTimer = null;
+				}
 			}
 
 			// Dispose the pending items since
@@ -131,11 +135,12 @@ namespace Calrevel.IO
 			lock (pendingItemsLock)
 			{
 				// A repeat event only pushes back the quiet period. The first event's change type
-				// is kept, so a Created followed by Changed is reported as Created.
-				if (pendingItems.ContainsKey(fullPath))
+				// is kept, so a Created followed by Changed is reported as Created, but a deletion
+				// replaces it, since the file is gone.
+				if (pendingItems.ContainsKey(fullPath) && e.ChangeType != FileSystemChangeType.Deleted)
 					pendingItems[fullPath].LastUpdateTime = DateTime.Now;
 				else
-					pendingItems.Add(fullPath, new FileSystemMonitorItem(e));
+					pendingItems[fullPath] = new FileSystemMonitorItem(e);
 
 				// Create a timer now since it's been destroyed by reporting the changes.
 				if (notificationTimer == null)

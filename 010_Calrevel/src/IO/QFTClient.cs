@@ -256,8 +256,9 @@ namespace Calrevel.IO
                         pingResetEvent.Set();
 
                         // The worker gets one second to finish a ping in progress before the
-                        // thread is aborted.
-                        if (!pingThread.Join(1000))
+                        // thread is aborted. When the ping thread itself shuts down after a failed
+                        // ping, it neither waits for nor aborts itself, and ends once this returns.
+                        if (pingThread != Thread.CurrentThread && !pingThread.Join(1000))
                             pingThread.Abort();
 
                         pingThread = null;
@@ -1182,9 +1183,9 @@ namespace Calrevel.IO
 
                     } while (totalBytes > 0 && totalRequired > 0);
 
-                    // Reaching here returns true even if a read timed out and fewer than total
-                    // bytes were written.
-                    return true;
+                    // A read that timed out or a link that closed before total bytes arrived gives
+                    // false.
+                    return totalRequired == 0;
                 }
                 catch (Exception ex)
                 {
@@ -1436,9 +1437,9 @@ namespace Calrevel.IO
                         if (!Directory.Exists(fullPath))
                             Directory.CreateDirectory(fullPath);
 
-                        // Removes any copy of remoteFolder inside the name before combining the
-                        // two.
-                        var newRemote = Path.Combine(remoteFolder,s.Replace(remoteFolder, string.Empty));
+                        // The server lists bare folder names, so the name is added to remoteFolder
+                        // as it is.
+                        var newRemote = Path.Combine(remoteFolder,s);
 
                         if (!SyncFolder(fullPath, newRemote, direction, progress))
                             return false;

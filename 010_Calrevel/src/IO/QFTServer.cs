@@ -44,8 +44,10 @@ namespace Calrevel.IO
 
         protected void OnFileChanged(FileChangedArgs args)
         {
-            if (FileChangedE != null)
-                FileChangedE(this, args);
+            // Read once, so a Shutdown on another thread cannot clear it between check and call.
+            var handler = FileChangedE;
+            if (handler != null)
+                handler(this, args);
         }
 
         public QFTServer(string RootPath, IPAddress RetrievalAddress, int RetrievalPort, string WatcherPath)
@@ -69,7 +71,10 @@ namespace Calrevel.IO
 
         public void Startup()
         {
+            // Shutdown clears the subscribers; those added before this start are kept.
+            var subscribers = FileChangedE;
             Shutdown();
+            FileChangedE = subscribers;
             running = true;
 
             try
@@ -133,11 +138,11 @@ namespace Calrevel.IO
             {
                 lock (clientCountLock)
                 {
-                    if (clientCount > 0)
-                        Thread.Sleep(100);
-                    else
+                    if (clientCount == 0)
                         break;
                 }
+                // Sleeps outside the lock, which each client thread takes to count itself out.
+                Thread.Sleep(100);
             }
         }
 
@@ -593,8 +598,8 @@ namespace Calrevel.IO
             {
                 fs = new System.IO.FileStream(FileToSend, System.IO.FileMode.Open, System.IO.FileAccess.Read, FileShare.Read);
 
-                int fileSize = (int)fs.Length;
-                int sendSize = fileSize > BufferLength ? BufferLength : fileSize;
+                long fileSize = fs.Length;
+                int sendSize = fileSize > BufferLength ? BufferLength : (int)fileSize;
                 do
                 {
                     fs.Read(writer, 0, sendSize);
@@ -602,7 +607,7 @@ namespace Calrevel.IO
                     fileSize -= sendSize;
                     if (fileSize < sendSize)
                     {
-                        sendSize = fileSize;
+                        sendSize = (int)fileSize;
                     }
                 } while (sendSize > 0);
             }
@@ -652,8 +657,17 @@ namespace Calrevel.IO
                             fileStream.Write(readBuffer, 0, sizeRead);
                             fileSize -= sizeRead;
                         }
+                        else
+                            break; // the client closed the connection
                     }
                 } // fileStream.Close() executed
+
+                // A short upload leaves the existing file alone; the finally removes the temporary.
+                if (fileSize > 0)
+                {
+                    TraceQueue.Trace("Failed to receive entire file: " + fileSize.ToString() + " bytes failed to receive.", TracingLevel.Warning, this);
+                    return;
+                }
 
                 if (enableCompression)
                 {
@@ -672,12 +686,6 @@ namespace Calrevel.IO
                 {
                     System.IO.File.Copy(temporaryFileName, fileName, true);
                     System.IO.File.Delete(temporaryFileName);
-                }
-
-                if (fileSize > 0)
-                {
-                    TraceQueue.Trace("Failed to receive entire file: " + fileSize.ToString() + " bytes failed to receive.", TracingLevel.Warning, this);
-                    return;
                 }
 
                 FileInfo fi = new System.IO.FileInfo(fileName);
