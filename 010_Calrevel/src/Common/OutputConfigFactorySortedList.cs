@@ -1510,8 +1510,8 @@ namespace Calrevel.Common
         }
 
         /// <summary>
-        /// Decides lock compatibility by string comparison on the rate token of an enum name. Renaming VerticalRefreshRate or FactoryOutputFormat members changes the
-        /// result.
+        /// Decides lock compatibility by string comparison on the rate token of an enum name.
+        /// Renaming VerticalRefreshRate or FactoryOutputFormat members changes the result.
         /// </summary>
         private static bool canFrameLock(string s, FieldRate viRate)
         {
