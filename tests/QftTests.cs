@@ -67,9 +67,10 @@ namespace Calrevel.Tests
                             command.Append((char)b);
                             continue;
                         }
-                        var reply = answer(command.ToString().TrimStart('?'));
+                        string text = command.ToString().TrimStart('?');
+                        var reply = answer(text);
                         stream.Write(reply, 0, reply.Length);
-                        if (command.ToString().TrimStart('?').StartsWith(closeAfter))
+                        if (text.StartsWith(closeAfter))
                             break;
                         command.Clear();
                     }
