@@ -21,12 +21,12 @@ namespace ControllerAssignmentWizardBootStrapper
             // Nothing is written to disk unless 4.5 is found.
             if (IsFx45Installed())
             {
-                Assembly assembledAssembly = Assembly.GetExecutingAssembly();
-                string outputDir = Path.GetDirectoryName(assembledAssembly.Location);
+                Assembly executingAssembly = Assembly.GetExecutingAssembly();
+                string outputDir = Path.GetDirectoryName(executingAssembly.Location);
 
                 // The wizard is written next to the launcher's own file. Any failure shows one
                 // error window, and nothing is started.
-                if (!ExtractEmbeddedResource(assembledAssembly, outputDir, exeResourceName))
+                if (!ExtractEmbeddedResource(executingAssembly, outputDir, exeResourceName))
                 {
                     ErrorMessage errorMessage = new ErrorMessage(ErrorMessageType.EmbededResource);
                     errorMessage.ShowDialog();
