@@ -289,14 +289,14 @@ namespace ControllerAssignmentWizard
         /// method to change IP Address of node
         /// Return: true/false
         /// </summary>
-        public async Task<Boolean> changeIPAddress(string IPAddress, string subnet, string geteway, string dns)
+        public async Task<Boolean> changeIPAddress(string ipAddress, string subnet, string gateway, string dns)
         {
             NetworkAddressConfiguration ipProperties = new NetworkAddressConfiguration();
             // IPAddress.Parse throws on a malformed or null string before any message is sent. The
             // target is the selected node, not a parameter.
-            ipProperties.Addresses.Add(new IPAddressConfiguration() { Address = System.Net.IPAddress.Parse(IPAddress), SubnetMask = System.Net.IPAddress.Parse(subnet) });
+            ipProperties.Addresses.Add(new IPAddressConfiguration() { Address = System.Net.IPAddress.Parse(ipAddress), SubnetMask = System.Net.IPAddress.Parse(subnet) });
             ipProperties.DnsServers.Add(System.Net.IPAddress.Parse(dns));
-            ipProperties.Gateways.Add(System.Net.IPAddress.Parse(geteway));
+            ipProperties.Gateways.Add(System.Net.IPAddress.Parse(gateway));
             // The address is applied as a static configuration.
             ipProperties.UseDhcp = false;
             return await vallaraNetworkDiscoveryServer.Value.SendSetIPAddressMessageAsync(selectedNode, ipProperties);

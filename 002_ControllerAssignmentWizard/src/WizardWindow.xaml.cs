@@ -119,16 +119,16 @@ namespace ControllerAssignmentWizard
                         // status text; the change path uses 0 and clears that text.
                         this.updateText.SetValue(Canvas.TopProperty, 32d);
 
-                        bool classified = false;
+                        bool assigned = false;
                         // Each attempt returns whether the controller took the assignment; at most
                         // five attempts are made, and if all five return false the wizard goes
                         // back to the selection page, as after an error.
-                        for (int i = 0; i < 5 && !classified; ++i)
+                        for (int i = 0; i < 5 && !assigned; ++i)
                         {
-                            classified = await this.viewModel.AssignController(assignedNode);
+                            assigned = await this.viewModel.AssignController(assignedNode);
                         }
 
-                        if (!classified)
+                        if (!assigned)
                             throw new InvalidOperationException("The node did not take the controller role.");
 
                         this.updateDescription.Text = WizardResources.labelSuccess;
@@ -159,15 +159,15 @@ namespace ControllerAssignmentWizard
                     {
                         this.updateText.SetValue(Canvas.TopProperty, 32d);
 
-                        bool disclassified = false;
+                        bool unassigned = false;
                         // Same five-attempt limit as assign; the success text below is shown only
                         // when an attempt returned true.
-                        for (int i = 0; i < 5 && !disclassified; ++i)
+                        for (int i = 0; i < 5 && !unassigned; ++i)
                         {
-                            disclassified = await this.viewModel.UnAssignController(unassignedNode);
+                            unassigned = await this.viewModel.UnAssignController(unassignedNode);
                         }
 
-                        if (!disclassified)
+                        if (!unassigned)
                             throw new InvalidOperationException("The controller did not give up its role.");
 
                         this.updateDescription.Text = WizardResources.labelDeactivateSuccess;
@@ -359,14 +359,13 @@ namespace ControllerAssignmentWizard
         private async void Slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // The slider only snaps to 0 or 1, so 1 means blinking on and 0 means off.
-            bool blinkOn = (e.NewValue == 1 ? true : false);
-            DiscoveryIdentity node = new DiscoveryIdentity();
+            bool blinkOn = e.NewValue == 1;
             Slider sliderBlink = sender as Slider;
 
             // Each slider's DataContext is the DiscoveryIdentity for its list row, so this is the
             // controller that should blink.
             DiscoveryIdentity targetNode = sliderBlink.DataContext as DiscoveryIdentity;
-            if (node != null)
+            if (targetNode != null)
             {
                 await this.viewModel.sendBlinkMessage(targetNode, blinkOn);
             }
@@ -450,7 +449,6 @@ namespace ControllerAssignmentWizard
                 // left alone and the wizard moves straight to the final page with no wait.
                 if (didChange)
                 {
-                    var myself = this;
                     var oldPage = e.OldSelectedPage;
                     var newPage = e.NewSelectedPage;
 
@@ -469,42 +467,42 @@ namespace ControllerAssignmentWizard
                     // WaitForChanges runs on a worker thread so the progress bar keeps animating;
                     // the continuation is scheduled on the UI context because it navigates the
                     // wizard and writes to controls.
-                    Task.Factory.StartNew(() => myself.viewModel.WaitForChanges(newName, newIP)).ContinueWith(t =>
+                    Task.Factory.StartNew(() => this.viewModel.WaitForChanges(newName, newIP)).ContinueWith(t =>
                     {
                         if (t.Result)
                         {
-                            ActiproSoftware.Windows.Controls.Wizard.WizardCommands.GoToPage.Execute(newPage, myself.wizard);
+                            ActiproSoftware.Windows.Controls.Wizard.WizardCommands.GoToPage.Execute(newPage, this.wizard);
 
                             // The Set fields are cleared after the final page has been chosen, so
                             // they do not carry over if the wizard comes back to this page.
-                            myself.SetIP.Text = string.Empty;
-                            myself.SetName.Text = string.Empty;
-                            myself.SetSubnet.Text = string.Empty;
-                            myself.SetGateway.Text = string.Empty;
-                            myself.SetDNS.Text = string.Empty;
+                            this.SetIP.Text = string.Empty;
+                            this.SetName.Text = string.Empty;
+                            this.SetSubnet.Text = string.Empty;
+                            this.SetGateway.Text = string.Empty;
+                            this.SetDNS.Text = string.Empty;
 
                             // Set the labels on the appropriate screen
-                            if (newPage == myself.finalAssigned)
+                            if (newPage == this.finalAssigned)
                             {
-                                myself.finAssignIP.Text = myself.viewModel.SelectedNode.Address.ToString();
-                                myself.finAssignName.Text = myself.viewModel.SelectedNode.HostName;
+                                this.finAssignIP.Text = this.viewModel.SelectedNode.Address.ToString();
+                                this.finAssignName.Text = this.viewModel.SelectedNode.HostName;
                             }
-                            else if (newPage == myself.finalUnassigned)
+                            else if (newPage == this.finalUnassigned)
                             {
-                                myself.finUnassignIP.Text = myself.viewModel.SelectedNode.Address.ToString();
-                                myself.finUnassignName.Text = myself.viewModel.SelectedNode.HostName;
+                                this.finUnassignIP.Text = this.viewModel.SelectedNode.Address.ToString();
+                                this.finUnassignName.Text = this.viewModel.SelectedNode.HostName;
                             }
-                            else if (newPage == myself.finalChanged)
+                            else if (newPage == this.finalChanged)
                             {
-                                myself.finChangeIP.Text = myself.viewModel.SelectedNode.Address.ToString();
-                                myself.finChangeName.Text = myself.viewModel.SelectedNode.HostName;
+                                this.finChangeIP.Text = this.viewModel.SelectedNode.Address.ToString();
+                                this.finChangeName.Text = this.viewModel.SelectedNode.HostName;
                             }
                         }
                         else
                         {
                             // When the change is not confirmed, the wizard returns to the update
                             // page so the technician can try again.
-                            ActiproSoftware.Windows.Controls.Wizard.WizardCommands.GoToPage.Execute(oldPage, myself.wizard);
+                            ActiproSoftware.Windows.Controls.Wizard.WizardCommands.GoToPage.Execute(oldPage, this.wizard);
                         }
                     }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
@@ -633,12 +631,12 @@ namespace ControllerAssignmentWizard
             this.SetDNS.IsEnabled = true;
             this.SetGateway.IsEnabled = true;
 
-            var SetTextBox = sender as TextBox;
+            var setTextBox = sender as TextBox;
 
             // The name is compared with the name shown on the change page; once it differs, the
             // network fields are locked so the name and the network settings are not both edited
             // in one pass.
-            if (SetTextBox.Text != this.ChangeName.Text)
+            if (setTextBox.Text != this.ChangeName.Text)
             {
                 this.SetSubnet.IsEnabled = false;
                 this.SetIP.IsEnabled = false;
