@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 
 namespace Calrevel.Vallara.Timestamp.MineTro
 {
@@ -18,7 +17,7 @@ namespace Calrevel.Vallara.Timestamp.MineTro
             NTPTimestampImpl* allocatedImpl;
             NTPTimestampImpl* constructedImpl;
 
-            allocatedImpl = (NTPTimestampImpl*)(Module1.@new(32u));
+            allocatedImpl = (NTPTimestampImpl*)(NTPTimestampNative.@new(32u));
             bool constructed = false;
             try
             {
@@ -30,7 +29,7 @@ namespace Calrevel.Vallara.Timestamp.MineTro
                 }
                 else
                 {
-                    constructedImpl = Module1.NTPTimestampImpl_ctor(allocatedImpl);
+                    constructedImpl = NTPTimestampNative.NTPTimestampImpl_ctor(allocatedImpl);
                     constructed = true;
                 }
             }
@@ -40,7 +39,7 @@ namespace Calrevel.Vallara.Timestamp.MineTro
                 // is freed here before the exception propagates.
                 if(constructed == false)
                 {
-                    Module1.delete(allocatedImpl);
+                    NTPTimestampNative.delete(allocatedImpl);
                 }
             }
             m_pImpl = constructedImpl;
@@ -49,21 +48,18 @@ namespace Calrevel.Vallara.Timestamp.MineTro
 
         public unsafe void Shutdown()
         {
-            NTPTimestampImpl* t_pImpl;
-            NTPTimestampImpl* currentImpl = m_pImpl;
-            if(currentImpl != null)
+            if(m_pImpl != null)
             {
-                t_pImpl = currentImpl;
                 // The native destructor runs before the memory is freed.
-                Module1.NTPTimestampImpl_dtor(t_pImpl);
-                Module1.delete(t_pImpl);
+                NTPTimestampNative.NTPTimestampImpl_dtor(m_pImpl);
+                NTPTimestampNative.delete(m_pImpl);
                 // Clearing the pointer makes a repeated Shutdown a no-op.
                 m_pImpl = null;
             }
         }
 
 
-        protected virtual void Dispose ([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose (bool disposing)
         {
             // Releases the native block that Startup made, if Shutdown has not already.
             Shutdown();

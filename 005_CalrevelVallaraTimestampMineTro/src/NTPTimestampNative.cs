@@ -7,7 +7,7 @@ namespace Calrevel.Vallara.Timestamp.MineTro
     /// The native helpers NTPTimestamp calls: allocation, freeing, and construction and
     /// destruction of NTPTimestampImpl in unmanaged memory.
     /// </summary>
-    internal static unsafe class Module1
+    internal static unsafe class NTPTimestampNative
     {
         private static readonly DateTime NtpEpoch = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
