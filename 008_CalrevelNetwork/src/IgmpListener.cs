@@ -154,7 +154,7 @@ namespace Calrevel.Network
                 {
                     IgmpType igmpType = (IgmpType)receiveBuffer[igmpTypeOffset];
 
-                    Log.Info("Received IGMP packet type {0}", (IgmpType)receiveBuffer[igmpTypeOffset]);
+                    Log.Info("Received IGMP packet type {0}", igmpType);
                     switch (igmpType)
                     {
                         case IgmpType.MembershipLeave:

@@ -86,10 +86,10 @@ namespace Calrevel.Network
                 {
                     // ReceiveAll needs a bound socket, so Bind comes first.
                     socket.Bind(new IPEndPoint(IPAddress.Parse(GetLocalIPAddress()), 0));
-                    byte[] iOControlCode = BitConverter.GetBytes((int)1);
+                    byte[] receiveAllOn = BitConverter.GetBytes(1);
                     // Turns on receive-all mode for the bound interface, with 1 meaning on. On
                     // Windows this normally needs administrator rights.
-                    socket.IOControl(IOControlCode.ReceiveAll, iOControlCode, iOControlCode);
+                    socket.IOControl(IOControlCode.ReceiveAll, receiveAllOn, receiveAllOn);
                 }
                 catch (Exception)
                 {

@@ -33,8 +33,8 @@ namespace Calrevel.Network
         /// </summary>
         static void remotePing_PingCompleted(object sender, PingCompletedEventArgs e)
         {
-            TcpConnectorClientSocket tccs = (TcpConnectorClientSocket)e.UserState;
-            tccs.PingCompleted(e.Reply);
+            TcpConnectorClientSocket tcpSocket = (TcpConnectorClientSocket)e.UserState;
+            tcpSocket.PingCompleted(e.Reply);
         }
 
         void PingCompleted(PingReply pingReply)

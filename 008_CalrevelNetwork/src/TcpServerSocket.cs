@@ -82,11 +82,11 @@ namespace Calrevel.Network
 
         private List<Listener> listeners = new List<Listener>();
 
-        public TcpServerSocket(List<ListenerPortHandler> listenerPorthandlers)
+        public TcpServerSocket(List<ListenerPortHandler> listenerPortHandlers)
         {
             try
             {
-                foreach (var listenerPortHandler in listenerPorthandlers)
+                foreach (var listenerPortHandler in listenerPortHandlers)
                 {
                     listeners.Add(new Listener(listenerPortHandler));
                 }
