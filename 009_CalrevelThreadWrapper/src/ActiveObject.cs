@@ -179,7 +179,7 @@ namespace Calrevel.ThreadWrapper
         /// </summary>
         private void Run()
         {
-            TaskCompletionSource<CommandResult> t = null;
+            TaskCompletionSource<CommandResult> currentTcs = null;
             while (IsRunningActiveObject && threadWorker == Thread.CurrentThread)
             {
                 try
@@ -207,7 +207,7 @@ namespace Calrevel.ThreadWrapper
                     if (cmd != null)
                     {
                         //Pop next action and call it.
-                        t = cmd.tcs;
+                        currentTcs = cmd.tcs;
                         // The func runs outside the lock, so callers can keep queueing while a job
                         // executes. Its return value becomes the caller's awaited result.
                         cmd.tcs.SetResult(cmd.func());
@@ -217,7 +217,7 @@ namespace Calrevel.ThreadWrapper
                 {
                     traceQueue.Error(ex.ToString());
                     // Hands the exception to the caller whose job was running, besides logging it.
-                    t.SetException(ex);
+                    currentTcs.SetException(ex);
                 }
             }
         }
