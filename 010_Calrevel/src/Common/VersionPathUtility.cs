@@ -171,29 +171,26 @@ namespace Calrevel.Common
             {
                 // Locals.
                 string n = String.Empty;
-                char c;
                 string m = String.Empty;
                 string b = String.Empty;
 
                 // Assign major component.
                 foreach (char ch in numbers[0])
                 {
-                    c = ch;
-                    if (char.IsNumber(c))
+                    if (char.IsNumber(ch))
                     {
                         // Every digit in the segment is kept in order and all other characters are
                         // dropped. "IMAGIOLEX_1" gives "1", and "v1a2" would give "12".
-                        n = n.Insert(n.Length, c.ToString());
+                        n = n.Insert(n.Length, ch.ToString());
                     }
                 }
 
                 // Assign minor component.
                 foreach (char ch in numbers[1])
                 {
-                    c = ch;
-                    if (char.IsNumber(c))
+                    if (char.IsNumber(ch))
                     {
-                        m = m.Insert(m.Length, c.ToString());
+                        m = m.Insert(m.Length, ch.ToString());
                     }
                 }
 
@@ -202,10 +199,9 @@ namespace Calrevel.Common
                 {
                     foreach (char ch in numbers[2])
                     {
-                        c = ch;
-                        if (char.IsNumber(c))
+                        if (char.IsNumber(ch))
                         {
-                            b = b.Insert(b.Length, c.ToString());
+                            b = b.Insert(b.Length, ch.ToString());
                         }
                     }
                 }

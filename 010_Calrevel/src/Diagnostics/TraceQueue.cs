@@ -86,14 +86,14 @@ namespace Calrevel.Diagnostics
             // The text is formatted once here and passed on without arguments, so braces that come
             // from the arguments are not parsed again.
             string s = FormatMessage(msg, args);
-            Console.WriteLine(FormatMessage(msg, args));
+            Console.WriteLine(s);
             TraceQueue.Trace(s);
         }
 
         public static void TraceAndConsole(TracingLevel level, string msg, params object[] args)
         {
             string s = FormatMessage(msg, args);
-            Console.WriteLine(FormatMessage(msg, args));
+            Console.WriteLine(s);
             TraceQueue.Trace(level, s);
         }
 

@@ -32,7 +32,7 @@ namespace Calrevel.IO
         public const int SERVER_PORT = 7280;
 
         /// <summary>Number of milliseconds between each client socket validation</summary>
-        private const int pingInteval = 30000;
+        private const int pingInterval = 30000;
 
         #endregion
 
@@ -290,13 +290,13 @@ namespace Calrevel.IO
 
         /// <summary>
         /// Keep-alive loop. The event starts signalled, so the first ping runs right after startup;
-        /// after that it runs every pingInteval ms (30 s) or as soon as shutdown signals it.
+        /// after that it runs every pingInterval ms (30 s) or as soon as shutdown signals it.
         /// </summary>
         private void pingWorker()
         {
             while (pingRunning)
             {
-                pingResetEvent.WaitOne(pingInteval, false);
+                pingResetEvent.WaitOne(pingInterval, false);
 
                 //don't do anything if we are shutting down now.
                 if (!pingRunning)

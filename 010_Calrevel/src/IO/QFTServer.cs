@@ -34,18 +34,18 @@ namespace Calrevel.IO
             get { return watcherPath; }
         }
 
-        private event FileChangedHandler FileChangedE;
+        private event FileChangedHandler fileChanged;
 
         public event FileChangedHandler FileChanged
         {
-            add { FileChangedE += value; }
-            remove { FileChangedE -= value; }
+            add { fileChanged += value; }
+            remove { fileChanged -= value; }
         }
 
         protected void OnFileChanged(FileChangedArgs args)
         {
             // Read once, so a Shutdown on another thread cannot clear it between check and call.
-            var handler = FileChangedE;
+            var handler = fileChanged;
             if (handler != null)
                 handler(this, args);
         }
@@ -72,9 +72,9 @@ namespace Calrevel.IO
         public void Startup()
         {
             // Shutdown clears the subscribers; those added before this start are kept.
-            var subscribers = FileChangedE;
+            var subscribers = fileChanged;
             Shutdown();
-            FileChangedE = subscribers;
+            fileChanged = subscribers;
             running = true;
 
             try
@@ -115,7 +115,7 @@ namespace Calrevel.IO
 
         public void Shutdown()
         {
-            FileChangedE = null; //never run again.
+            fileChanged = null; //never run again.
             running = false;
             if (listener != null)
             {
@@ -316,13 +316,13 @@ namespace Calrevel.IO
                         case ("CRE1"): // Storing
                             {
                                 TraceQueue.Trace(string.Format("Processing storage request from {0} requesting {1}", RemoteIPFromSocket(client), fileName), TracingLevel.Information, this);
-                                byte[] iFileSize = new byte[8];
+                                byte[] fileSizeText = new byte[8];
                                 for (int i = 0; i < 8; i++)
                                 {
-                                    iFileSize[i] = (byte)clientStream.ReadByte();
+                                    fileSizeText[i] = (byte)clientStream.ReadByte();
                                 }
-                                long ifileSize = Int64.Parse(System.Text.Encoding.ASCII.GetString(iFileSize, 0, System.Runtime.InteropServices.Marshal.SizeOf(typeof(long))));
-                                receiveFile(clientStream, fileName, ifileSize, enableCompression);
+                                long fileSize = Int64.Parse(System.Text.Encoding.ASCII.GetString(fileSizeText, 0, System.Runtime.InteropServices.Marshal.SizeOf(typeof(long))));
+                                receiveFile(clientStream, fileName, fileSize, enableCompression);
                                 break;
                             }
                         case ("CRE2"): // Recieving data
@@ -424,7 +424,7 @@ namespace Calrevel.IO
                             }
                         case ("CREA"): // this is placeholder command sent by the server to see if the connection has died.  Don't need it, but script does.
                             {
-                                clientStream.WriteByte((byte)1);
+                                clientStream.WriteByte(1);
                                 break;
                             }
                         case ("CREB"): // Does director exist?
@@ -512,25 +512,25 @@ namespace Calrevel.IO
                             }
                         case ("CREF"): // Server Disconnect
                             {
-                                clientStream.WriteByte((byte)1);
+                                clientStream.WriteByte(1);
                                 return;
                             }
                         case ("CREG"): // Compress files
                             {
                                 enableCompression = true;
-                                clientStream.WriteByte((byte)1);
+                                clientStream.WriteByte(1);
                                 break;
                             }
                         case ("CREI"): // Storing, size sent as big-endian 64-bit integer
                             {
                                 TraceQueue.Trace(string.Format("Processing storage request from {0} requesting {1}", RemoteIPFromSocket(client), fileName), TracingLevel.Information, this);
-                                long ifileSize = 0;
+                                long fileSize = 0;
                                 for (int i = 0; i < 8; i++)
                                 {
                                     byte sizeByte = (byte)clientStream.ReadByte();
-                                    ifileSize |= (long)sizeByte << ((7 - i) * 8);
+                                    fileSize |= (long)sizeByte << ((7 - i) * 8);
                                 }
-                                receiveFile(clientStream, fileName, ifileSize, enableCompression);
+                                receiveFile(clientStream, fileName, fileSize, enableCompression);
                                 break;
                             }
                         default:
