@@ -105,25 +105,25 @@ namespace Calrevel.IO
 
 		void watcher_Renamed(object sender, RenamedEventArgs e)
 		{
-			enqueChangeOperation(new FileSystemMonitorChangeEventArgs(e));
+			enqueueChangeOperation(new FileSystemMonitorChangeEventArgs(e));
 		}
 
 		void watcher_Deleted(object sender, FileSystemEventArgs e)
 		{
-			enqueChangeOperation(new FileSystemMonitorChangeEventArgs(e, WatcherChangeTypes.Deleted));
+			enqueueChangeOperation(new FileSystemMonitorChangeEventArgs(e, WatcherChangeTypes.Deleted));
 		}
 
 		void watcher_Changed(object sender, FileSystemEventArgs e)
 		{
-			enqueChangeOperation(new FileSystemMonitorChangeEventArgs(e, WatcherChangeTypes.Changed));
+			enqueueChangeOperation(new FileSystemMonitorChangeEventArgs(e, WatcherChangeTypes.Changed));
 		}
 
 		void watcher_Created(object sender, FileSystemEventArgs e)
 		{
-			enqueChangeOperation(new FileSystemMonitorChangeEventArgs(e, WatcherChangeTypes.Created));
+			enqueueChangeOperation(new FileSystemMonitorChangeEventArgs(e, WatcherChangeTypes.Created));
 		}
 
-		void enqueChangeOperation(FileSystemMonitorChangeEventArgs e)
+		void enqueueChangeOperation(FileSystemMonitorChangeEventArgs e)
 		{
 			// Get the full path of the changed file.
 			string fullPath = e.FullPath;
@@ -182,7 +182,7 @@ namespace Calrevel.IO
 					// If only timer is running with no further changes to report, destroy the timer.
 					if (pendingItems.Count == 0 && notificationTimer != null)
 					{
-						// The timer is cleared under the lock, so enqueChangeOperation creates a
+						// The timer is cleared under the lock, so enqueueChangeOperation creates a
 						// new one when the next event arrives.
 						notificationTimer.Change(-1, -1);
 						notificationTimer.Dispose();
