@@ -668,10 +668,10 @@ namespace Calrevel.Common
 
             // Derived values must match the current inputs before they are read.
             this.calculate();
-            config.HActive = (int)this.HActive;
-            config.HFrontPorch = (int)this.HFrontPorch;
-            config.HSyncWidth = (int)this.HSyncWidth;
-            config.HTotal = (int)this.HTotal;
+            config.HActive = this.HActive;
+            config.HFrontPorch = this.HFrontPorch;
+            config.HSyncWidth = this.HSyncWidth;
+            config.HTotal = this.HTotal;
 
             config.IsInterlaced = this.Interlaced;
             // Unlike the input config, the rate is mapped from FrameRate: 59.94 gives FR_59_94.
@@ -699,7 +699,7 @@ namespace Calrevel.Common
             config.VActive = this.VActive;
             config.VFrontPorch = this.VFrontPorch;
             config.VSyncWidth = this.VSyncWidth;
-            config.VTotal = (int)this.VTotal;
+            config.VTotal = this.VTotal;
         }
 
         /// <summary>
